@@ -27,6 +27,7 @@ public sealed class MultiboxLog
         Global?.Info(message);
     }
 
+    private static readonly object FileGate = new();
     private readonly object _gate = new();
     private readonly List<string> _lines = [];
 
@@ -78,12 +79,15 @@ public sealed class MultiboxLog
     private static void AppendToFile(string line)
     {
         var path = Path.Combine(MultiboxPaths.LogsDirectory, "multibox.log");
-        if (File.Exists(path) && new FileInfo(path).Length > MaxLogFileBytes)
+        lock (FileGate)
         {
-            RotateLog(path);
-        }
+            if (File.Exists(path) && new FileInfo(path).Length > MaxLogFileBytes)
+            {
+                RotateLog(path);
+            }
 
-        File.AppendAllText(path, line + Environment.NewLine);
+            File.AppendAllText(path, line + Environment.NewLine);
+        }
     }
 
     private static void RotateLog(string path)

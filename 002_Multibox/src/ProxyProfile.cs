@@ -52,10 +52,10 @@ public sealed class ProxyProfile
         Password = Password.Trim();
         LastProbeSummary = SanitizeProbeText(LastProbeSummary);
         LastProbeDetail = SanitizeProbeText(LastProbeDetail);
-        if (string.IsNullOrWhiteSpace(Label))
-            Label = string.IsNullOrWhiteSpace(Host) ? "Proxy" : $"{Host}:{Port}";
         // Out-of-range ports become 0 or 65535; a port of 0 leaves HasEndpoint false.
         Port = Math.Clamp(Port, 0, 65535);
+        if (string.IsNullOrWhiteSpace(Label))
+            Label = string.IsNullOrWhiteSpace(Host) ? "Proxy" : $"{Host}:{Port}";
     }
 
     /// <summary>

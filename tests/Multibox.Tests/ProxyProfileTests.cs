@@ -12,7 +12,7 @@ public class ProxyProfileTests
         profile.Normalize();
 
         Assert.Matches("^[0-9a-f]{32}$", profile.Id);
-        Assert.Equal("proxy.test:70000", profile.Label);
+        Assert.Equal("proxy.test:65535", profile.Label);
         Assert.Equal(65535, profile.Port);
         Assert.Equal("socks5h://a%40b:p%3Aw%2F@proxy.test:65535", profile.BuildUrl());
         Assert.Equal("proxy.test:65535 (a@b)", profile.DisplayLabel());
