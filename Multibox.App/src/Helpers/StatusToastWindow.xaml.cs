@@ -166,12 +166,12 @@ public sealed partial class StatusToastWindow : Window
         // off returns the bar to its initial look.
         var target = accentOn ? 1.0 : 0.2;
         var width = accentOn ? 60.0 : 36.0;
-        var durationMs = TimeSpan.FromMilliseconds(180);
+        var duration = TimeSpan.FromMilliseconds(180);
 
         var opacityAnim = new DoubleAnimation
         {
             To = target,
-            Duration = durationMs,
+            Duration = duration,
             EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut },
             EnableDependentAnimation = true,
         };
@@ -183,7 +183,7 @@ public sealed partial class StatusToastWindow : Window
         var widthAnim = new DoubleAnimation
         {
             To = width,
-            Duration = durationMs,
+            Duration = duration,
             EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut },
             EnableDependentAnimation = true,
         };

@@ -81,7 +81,7 @@ public static class UpdateHelper
     private static string GetAssemblyVersion()
     {
         var asm = typeof(UpdateHelper).Assembly;
-        var informational = asm.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()
+        var informational = asm.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
             ?.InformationalVersion;
         if (!string.IsNullOrWhiteSpace(informational))
         {
